@@ -49,7 +49,6 @@ namespace GTClientNew.UI
             txtSearch.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             txtSearch.Location = new System.Drawing.Point(247, 5);
             txtSearch.Name = "txtSearch";
-            txtSearch.PlaceholderText = "Type to filter messages...";
             txtSearch.Size = new System.Drawing.Size(743, 27);
             txtSearch.TabIndex = 1;
             txtSearch.Visible = false;
