@@ -2,7 +2,7 @@
 # Builds the program, the stand-ins and the tests; starts Xvfb and the stand-in server (a second
 # one on 5081 offers a newer version for the update test); runs the tests under Mono with the
 # program's files in a temporary folder.
-set -e
+set -eo pipefail
 cd "$(dirname "$0")"
 dotnet build tests/GTClientNew.Tests/GTClientNew.Tests.csproj -nologo -v q
 dotnet build stubs/Server/StubServer.csproj -nologo -v q
@@ -25,4 +25,10 @@ for port in 5080 5081; do
 done
 
 runner=$(find ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472 -name xunit.console.exe)
-mono "$runner" tests/GTClientNew.Tests/bin/Debug/net48/GTClientNew.Tests.dll -parallel none -noshadow "$@"
+status=0
+mono "$runner" tests/GTClientNew.Tests/bin/Debug/net48/GTClientNew.Tests.dll -parallel none -noshadow "$@" \
+  | tee "$work/results.txt" || status=$?
+# The runner's summary, restated as the plain closing line that CI reads.
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$work/results.txt" |
+  { read -r total errors failed skipped && echo "$((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"; }
+exit $status

@@ -36,6 +36,33 @@ namespace GTClientNew.Tests
             var wrong = api.ValidateAsync("AB1", "nope").Result!;
             Assert.False(wrong.ok);
             Assert.DoesNotContain("DEACTIV", wrong.status + wrong.error);
+
+            // Members are fetched only into an empty table.
+            var fetchMembers = typeof(UpdateService).Assembly.GetType("GTClientNew.Program")!
+                .GetMethod("TryFetchMembersIfEmpty", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+            fetchMembers.Invoke(null, new object[] { Db, api, "AB1", "key-ab1" });
+            Assert.Equal(5, Db.GetAllMembers().Count);
+            Db.SaveMembers(new[] { new Models.MemberModel { code = "AB1" } });
+            fetchMembers.Invoke(null, new object[] { Db, api, "AB1", "key-ab1" });
+            Assert.Single(Db.GetAllMembers());
         }
+
+        [Fact]
+        public void UpdateIsOfferedOnlyForANewerServerVersion()
+        {
+            Assert.Null(new UpdateService(new ApiClient()).CheckForUpdateAsync().Result);
+
+            // test.sh starts a second stand-in server on 5081 that offers 9.9.9; a domain of its
+            // own reads an App.config pointing there.
+            var config = Path.Combine(AppFolder, "newer.config");
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace(":5080", ":5081"));
+            var domain = AppDomain.CreateDomain("newer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            domain.DoCallBack(CheckForUpdate);
+            Assert.Equal("9.9.9", domain.GetData("offered"));
+            AppDomain.Unload(domain);
+        }
+
+        private static void CheckForUpdate() =>
+            AppDomain.CurrentDomain.SetData("offered", new UpdateService(new ApiClient()).CheckForUpdateAsync().Result?.version);
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Specialized;
-using System.Configuration;
 using System.Diagnostics;
 using System.Reflection;
 using GTClientNew.Data;
@@ -78,16 +76,6 @@ namespace GTClientNew.Tests
                 answer(form);
             };
             timer.Start();
-        }
-
-        /// <summary>
-        /// Points the clients at another address for the length of a test.
-        /// </summary>
-        protected static void SetAddress(string key, string value)
-        {
-            var settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(settings, false);
-            settings[key] = value;
         }
     }
 }
