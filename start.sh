@@ -6,6 +6,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build src/GTClientNew.csproj -nologo -v q
 dotnet build stubs/Server/StubServer.csproj -nologo -v q
+dotnet build stubs/Installer/Installer.csproj -nologo -v q
 dotnet stubs/Server/bin/Debug/net10.0/StubServer.dll --urls http://127.0.0.1:5080 "$@" > stubs/Server/server.log 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT

@@ -11,8 +11,10 @@ namespace GTClientNew.Models
         public FontStyle FontStyle { get; set; } = FontStyle.Regular;
         public int ForeColorArgb { get; set; } = Color.Black.ToArgb();
         public int BackColorArgb { get; set; } = Color.White.ToArgb();
-        public int HeaderBackColorArgb { get; set; } = Color.FromArgb(43, 87, 154).ToArgb();
-        public int HeaderForeColorArgb { get; set; } = Color.White.ToArgb();
+        // Dark text on a light band: Mono draws no band behind the header, and light text would
+        // vanish on the white page there.
+        public int HeaderBackColorArgb { get; set; } = Color.FromArgb(220, 230, 242).ToArgb();
+        public int HeaderForeColorArgb { get; set; } = Color.FromArgb(43, 87, 154).ToArgb();
         public List<string> IgnoredIncomingCodes { get; set; } = new();
         public Dictionary<string, long> LastViewedOids { get; set; } = new();
         public Dictionary<string, FormLayout> FormLayouts { get; set; } = new();

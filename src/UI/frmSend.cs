@@ -53,15 +53,11 @@ namespace GTClientNew.UI
             StartPosition = FormStartPosition.CenterParent;
             MinimumSize = new Size(400, 300);
 
-            var topPanel = new Panel { Dock = DockStyle.Top, Height = 40 };
-            var lblTo = new Label { Text = "To:", AutoSize = true, Location = new Point(10, 12) };
-            txtTo = new TextBox
-            {
-                Location = new Point(50, 9),
-                Width = 560,
-                Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right
-            };
-            topPanel.Controls.AddRange(new Control[] { lblTo, txtTo });
+            // The panels' parts are docked, not anchored: a panel is not yet its docked width here.
+            var topPanel = new Panel { Dock = DockStyle.Top, Height = 40, Padding = new Padding(10, 9, 10, 0) };
+            var lblTo = new Label { Text = "To:", Width = 40, Dock = DockStyle.Left };
+            txtTo = new TextBox { Dock = DockStyle.Fill };
+            topPanel.Controls.AddRange(new Control[] { txtTo, lblTo });
 
             txtBody = new TextBox
             {
@@ -71,24 +67,11 @@ namespace GTClientNew.UI
                 ScrollBars = ScrollBars.Vertical
             };
 
-            var bottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 46 };
-            lblStatus = new Label { AutoSize = true, Location = new Point(10, 16), ForeColor = Color.Red };
-            btnSend = new Button
-            {
-                Text = "Send",
-                Size = new Size(80, 30),
-                Location = new Point(440, 8),
-                Anchor = AnchorStyles.Top | AnchorStyles.Right
-            };
+            var bottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 46, Padding = new Padding(10, 8, 10, 8) };
+            lblStatus = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft, ForeColor = Color.Red };
+            btnSend = new Button { Text = "Send", Width = 80, Dock = DockStyle.Right };
             btnSend.Click += btnSend_Click;
-            btnCancel = new Button
-            {
-                Text = "Cancel",
-                Size = new Size(80, 30),
-                Location = new Point(530, 8),
-                Anchor = AnchorStyles.Top | AnchorStyles.Right,
-                DialogResult = DialogResult.Cancel
-            };
+            btnCancel = new Button { Text = "Cancel", Width = 80, Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
             bottomPanel.Controls.AddRange(new Control[] { lblStatus, btnSend, btnCancel });
 
             CancelButton = btnCancel;

@@ -2,7 +2,8 @@
 // server (sign-in check, members, messages, archive, updates) under /api/, and the WordPress site
 // behind My Listings under /wp/. State is kept in memory, seeded from data.json beside this file;
 // every answer is computed from that state. Start it with --urls http://127.0.0.1:5080, and with
-// --latest-version X.Y.Z to offer an update to version X.Y.Z.
+// --latest-version X.Y.Z to offer an update to version X.Y.Z, from the repository's root so that
+// the installer of stubs/Installer is found.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -104,9 +105,9 @@ app.MapGet("/api/version", () => Results.Json(new
     downloadUrl = "download/GTClientNewSetup-" + latestVersion + ".exe"
 }));
 
-// The installer is a small file naming its version; nothing runs it here but the program's start.
+// The installer is the stand-in of stubs/Installer, as built beside this server.
 app.MapGet("/api/download/{name}", (string name) =>
-    Results.File(System.Text.Encoding.UTF8.GetBytes($"GTClientNew installer stand-in, version {latestVersion}\n"), "application/octet-stream", name));
+    Results.File(Path.Combine(app.Environment.ContentRootPath, "stubs/Installer/bin/Debug/net48/GTClientNewSetup.exe"), "application/octet-stream", name));
 
 app.MapGet("/wp/listings", (string? code) =>
 {
