@@ -35,8 +35,11 @@ namespace GTClientNew.Tests
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
+            // Lets the windows' pending fetches end here, not in the next test's database.
+            var until = DateTime.Now.AddMilliseconds(300);
+            Pump(() => DateTime.Now > until);
             foreach (var form in Application.OpenForms.Cast<Form>().ToList())
                 form.Dispose();
         }
