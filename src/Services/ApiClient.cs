@@ -53,19 +53,10 @@ namespace GTClientNew.Services
         /// <summary>
         /// Returns the reply as raw JSON text; frmArchive parses it itself.
         /// </summary>
-        public async Task<string> GetArchiveAsync(string code, string authKey, string since)
-        {
-            using var response = await _http.PostAsync("archive", ToContent(new { code, authkey = authKey, since })).ConfigureAwait(false);
-            response.EnsureSuccessStatusCode();
-            return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-        }
+        public Task<string> GetArchiveAsync(string code, string authKey, string since) =>
+            ReadAsync(_http.PostAsync("archive", ToContent(new { code, authkey = authKey, since })));
 
-        public async Task<UpdateInfo?> GetLatestVersionAsync()
-        {
-            using var response = await _http.GetAsync("version").ConfigureAwait(false);
-            response.EnsureSuccessStatusCode();
-            return JsonSerializer.Deserialize<UpdateInfo>(await response.Content.ReadAsStringAsync().ConfigureAwait(false), JsonOptions);
-        }
+        public Task<UpdateInfo?> GetLatestVersionAsync() => GetJsonAsync<UpdateInfo>(_http, "version");
 
         /// <summary>
         /// A relative url is taken from the server's own address.
@@ -77,11 +68,17 @@ namespace GTClientNew.Services
             File.WriteAllBytes(targetPath, await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false));
         }
 
-        internal static async Task<T?> PostJsonAsync<T>(HttpClient http, string path, object body)
+        internal static async Task<T?> PostJsonAsync<T>(HttpClient http, string path, object body) =>
+            JsonSerializer.Deserialize<T>(await ReadAsync(http.PostAsync(path, ToContent(body))).ConfigureAwait(false), JsonOptions);
+
+        internal static async Task<T?> GetJsonAsync<T>(HttpClient http, string path) =>
+            JsonSerializer.Deserialize<T>(await ReadAsync(http.GetAsync(path)).ConfigureAwait(false), JsonOptions);
+
+        private static async Task<string> ReadAsync(Task<HttpResponseMessage> request)
         {
-            using var response = await http.PostAsync(path, ToContent(body)).ConfigureAwait(false);
+            using var response = await request.ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
-            return JsonSerializer.Deserialize<T>(await response.Content.ReadAsStringAsync().ConfigureAwait(false), JsonOptions);
+            return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
         }
 
         private static StringContent ToContent(object body) =>

@@ -1,6 +1,5 @@
 using System.Configuration;
 using System.Net.Http;
-using System.Text.Json;
 using GTClientNew.Models;
 
 namespace GTClientNew.Services
@@ -18,12 +17,8 @@ namespace GTClientNew.Services
             _http = new HttpClient { BaseAddress = new Uri(ConfigurationManager.AppSettings["WordPressBaseUrl"]) };
         }
 
-        public async Task<ListingsResponse?> GetListingsAsync(string code)
-        {
-            using var response = await _http.GetAsync("listings?code=" + Uri.EscapeDataString(code ?? "")).ConfigureAwait(false);
-            response.EnsureSuccessStatusCode();
-            return JsonSerializer.Deserialize<ListingsResponse>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
-        }
+        public Task<ListingsResponse?> GetListingsAsync(string code) =>
+            ApiClient.GetJsonAsync<ListingsResponse>(_http, "listings?code=" + Uri.EscapeDataString(code ?? ""));
 
         public Task<ListingActionResponse?> UpdateListingAsync(string code, ListingModel listing) =>
             ApiClient.PostJsonAsync<ListingActionResponse>(_http, "listings/update", new

@@ -138,9 +138,7 @@ namespace GTClientNew.UI
                 lblStatus.Text = $"{messages.Count} new message(s), checked at {DateTime.Now:HH:mm:ss}";
                 lblStatus.ForeColor = Color.Gray;
 
-                RefreshInboxState();
-                foreach (var review in _reviewForms.ToList())
-                    review.RefreshMessages();
+                RefreshOpenViews();
             }
             catch (Exception ex)
             {
@@ -173,6 +171,11 @@ namespace GTClientNew.UI
         /// Called by frmSend once a message is sent or edited and stored, so it shows at once.
         /// </summary>
         public void OnMessageSentFromSendForm(MessageModel message)
+        {
+            RefreshOpenViews();
+        }
+
+        private void RefreshOpenViews()
         {
             RefreshInboxState();
             foreach (var review in _reviewForms.ToList())
