@@ -48,11 +48,12 @@ namespace Microsoft.Web.WebView2.Core
 
 namespace Microsoft.Web.WebView2.WinForms
 {
-    public class WebView2 : Control
+    // A Panel and not a plain Control: under Mono a box docked in a plain Control is drawn one line
+    // tall until the first resize, while one docked in a Panel fills it from the start.
+    public class WebView2 : Panel
     {
         private readonly TextBox _view = new()
         {
-            // Multiline before Dock: a single-line box keeps its one-line height when docked.
             Multiline = true,
             Dock = DockStyle.Fill,
             ReadOnly = true,
