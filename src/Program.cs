@@ -57,7 +57,10 @@ namespace GTClientNew
 
                 // Blocking on .Result wraps any failure in an AggregateException, which the catch
                 // below shows as a plain warning before startup goes on.
-                var validationResponse = apiClient.ValidateAsync(storedCode, storedAuthKey).Result;
+                // No answer at all is not a verdict on the credentials, so it takes the same
+                // warning path as an unreachable server and the local data is kept.
+                var validationResponse = apiClient.ValidateAsync(storedCode, storedAuthKey).Result
+                    ?? throw new InvalidOperationException("The server gave no answer.");
 
                 if (validationResponse == null || !validationResponse.ok)
                 {
@@ -81,10 +84,9 @@ namespace GTClientNew
                     else
                     {
                         // Auth-specific failure — show auth form
-                        splash.Close();
-                        // This path also runs when the server gave no answer (a null response), so
-                        // an unreachable server wipes the local tables and asks for credentials
-                        // again.
+                        // Hidden, not closed: the steps below still use it, and a declined update
+                        // shows it again.
+                        splash.Hide();
                         MessageBox.Show(
                             "Your account is not active or credentials are invalid.\n" +
                             "Please re-authenticate.",
@@ -118,9 +120,9 @@ namespace GTClientNew
             }
             catch (Exception ex)
             {
-                // The splash is closed here but still used below. Its status update and second
-                // Close then act on a form that is already closed.
-                splash.Close();
+                // Hidden, not closed: the steps below still use it, and a declined update
+                // shows it again.
+                splash.Hide();
                 MessageBox.Show(
                     "Failed to validate credentials:\n" + ex.Message,
                     "Warning");

@@ -190,7 +190,9 @@ namespace GTClientNew.UI
             catch (Exception ex)
             {
                 lblInfo.Text = "Error: " + ex.Message;
-                _webView.CoreWebView2.NavigateToString(
+                // The browser may be what failed: before it is ready there is no page to show the
+                // error on, and the label alone tells it.
+                _webView.CoreWebView2?.NavigateToString(
                     "<html><body style='font-family:Segoe UI;padding:20px;color:#c00;'>" +
                     "<h3>Error fetching archive</h3><p>" + WebUtility.HtmlEncode(ex.Message) + "</p></body></html>");
             }
@@ -378,10 +380,8 @@ namespace GTClientNew.UI
                 if (splitIdx > 0)
                 {
                     string newPart = body.Substring(0, splitIdx).TrimEnd();
-                    // The skip length is that of the LF separator. With the CRLF form the kept
-                    // text starts with "\nOriginal message:", and the leading newline shows in the
-                    // pre-wrap block.
-                    string origPart = body.Substring(splitIdx + "----------------------------------------\n".Length);
+                    // Skips the separator line up to its line feed, in the LF and the CRLF form.
+                    string origPart = body.Substring(body.IndexOf('\n', splitIdx) + 1);
                     sb.Append(Encode(newPart));
                     sb.Append("<div class='original'>");
                     sb.Append(Encode(origPart));

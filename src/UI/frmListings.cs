@@ -429,7 +429,9 @@ namespace GTClientNew.UI
             }
             if (keyData == Keys.F5)
             {
-                btnRefresh_Click(btnRefresh, EventArgs.Empty);
+                // Refresh is off while a refresh or delete is still out, and F5 then does nothing.
+                if (btnRefresh.Enabled)
+                    btnRefresh_Click(btnRefresh, EventArgs.Empty);
                 return true;
             }
             // Enter and Delete act only while the grid has focus, so pressing them in another
@@ -440,8 +442,9 @@ namespace GTClientNew.UI
                 return true;
             }
             // F5 and Delete call the async void click handlers directly, so any await inside them
-            // runs on its own and this method returns right away.
-            if (keyData == Keys.Delete && dgvListings.Focused && dgvListings.SelectedRows.Count > 0)
+            // runs on its own and this method returns right away. Delete does nothing either while
+            // a request is out, as its answer replaces the rows.
+            if (keyData == Keys.Delete && dgvListings.Focused && dgvListings.SelectedRows.Count > 0 && btnRefresh.Enabled)
             {
                 btnDelete_Click(btnDelete, EventArgs.Empty);
                 return true;

@@ -38,6 +38,7 @@ namespace GTClientNew.UI
         private readonly PrintDocument _printDocument = new();
         private UiSettingsModel _uiSettings = new();
         private ContextMenuStrip? _messageContextMenu;
+        private Font? _baseFont, _headerFont, _linkFont;
 
         public frmReview(DatabaseService db, AppSettingsModel settings, ReviewMode mode, frmMain? mainForm = null)
         {
@@ -640,8 +641,10 @@ namespace GTClientNew.UI
             var headerBack = Color.FromArgb(_uiSettings.HeaderBackColorArgb);
             var headerFore = Color.FromArgb(_uiSettings.HeaderForeColorArgb);
             var bodyFore = Color.FromArgb(_uiSettings.ForeColorArgb);
-            var baseFont = new Font(_uiSettings.FontName, _uiSettings.FontSize, _uiSettings.FontStyle);
-            var headerFont = new Font(_uiSettings.FontName, _uiSettings.FontSize, FontStyle.Bold);
+            // Made once per window and kept: the box may still draw with them, and new ones for
+            // every message shown would pile up GDI handles.
+            var baseFont = _baseFont ??= new Font(_uiSettings.FontName, _uiSettings.FontSize, _uiSettings.FontStyle);
+            var headerFont = _headerFont ??= new Font(_uiSettings.FontName, _uiSettings.FontSize, FontStyle.Bold);
 
             // The caret is moved to the end with no selection so the Selection* formatting below
             // applies to the text appended next.
@@ -703,7 +706,7 @@ namespace GTClientNew.UI
                 // Underline + blue color and insert text
                 rtbMessages.SelectionStart = start;
                 rtbMessages.SelectionColor = Color.Blue;
-                rtbMessages.SelectionFont = new Font(font, FontStyle.Underline);
+                rtbMessages.SelectionFont = _linkFont ??= new Font(font, FontStyle.Underline);
                 rtbMessages.AppendText(email);
 
                 // Make the email clickable by storing a mailto: URL
