@@ -732,7 +732,6 @@ namespace GTClientNew.UI
         {
             // Select inserted email text
             rtbMessages.Select(startPos, email.Length);
-            var text = rtbMessages.SelectedText;
 
             // Replace with explicit mailto: URL
             rtbMessages.SelectedText = "mailto:" + email;
