@@ -624,15 +624,15 @@ namespace GTClientNew.UI
         {
             var fromLine = BuildMemberLine(message.msgfrom);
 
-            var line2 = $"     TO:   {message.msgto}";
-            var line3 = $"     MSGID: {message.oid}";
+            var toLine = $"     TO:   {message.msgto}";
+            var oidLine = $"     MSGID: {message.oid}";
             if (!DateTime.TryParse(message.dt, out var dtValue))
                 dtValue = DateTime.Now;
             // A date that cannot be parsed shows the current time, on a 12-hour clock with AM/PM.
-            var line4 = $"     DATE: {dtValue:MMM-dd-yyyy hh:mm:ss tt}";
+            var dateLine = $"     DATE: {dtValue:MMM-dd-yyyy hh:mm:ss tt}";
 
             var formattedFrom = string.IsNullOrEmpty(fromLine) ? message.msgfrom ?? string.Empty : fromLine;
-            return $"{formattedFrom}{Environment.NewLine}{line2}{Environment.NewLine}{line3}{Environment.NewLine}{line4}";
+            return $"{formattedFrom}{Environment.NewLine}{toLine}{Environment.NewLine}{oidLine}{Environment.NewLine}{dateLine}";
         }
 
         private void AppendFormattedMessage(MessageModel m)
