@@ -62,17 +62,15 @@ namespace GTClientNew
                 var validationResponse = apiClient.ValidateAsync(storedCode, storedAuthKey).Result
                     ?? throw new InvalidOperationException("The server gave no answer.");
 
-                if (validationResponse == null || !validationResponse.ok)
+                if (!validationResponse.ok)
                 {
-                    string statusMsg = validationResponse?.status ?? string.Empty;
-                    string errorMsg = validationResponse?.error ?? string.Empty;
+                    string statusMsg = validationResponse.status ?? string.Empty;
+                    string errorMsg = validationResponse.error ?? string.Empty;
 
                     // A response whose status or error contains "DEACTIV" in any case is treated
-                    // as deactivated. The status text only counts when a response came back at
-                    // all.
+                    // as deactivated.
                     bool isDeactivated =
-                        (validationResponse != null &&
-                         (statusMsg.IndexOf("DEACTIV", StringComparison.OrdinalIgnoreCase) >= 0)) ||
+                        statusMsg.IndexOf("DEACTIV", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         errorMsg.IndexOf("DEACTIV", StringComparison.OrdinalIgnoreCase) >= 0;
 
                     if (isDeactivated)
